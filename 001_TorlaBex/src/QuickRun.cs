@@ -13,7 +13,6 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 
-using TorlaBex.Library.Logging;
 using TorlaBex.Library.MEF;
 using TorlaBex.Library.Events;
 

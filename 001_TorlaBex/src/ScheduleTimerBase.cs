@@ -5,7 +5,6 @@ using System.Timers;
 using System.ComponentModel.Composition;
 
 using System.Threading;
-using TorlaBex.Library;
 using TorlaBex.Library.Events;
 using TorlaBex.Library.Enums;
 using TorlaBex.Library.ModelsDB;
@@ -417,6 +416,7 @@ namespace TorlaBex
       foreach (pcJobAction objJobFromDB in jobsfromdb)
       {
         JobFound = false;
+        anyItemChanged = false;
         foreach (ScheduledTime objTime in _Jobs)
         {
           if (objJobFromDB.Id == objTime._JobAction.Id)
@@ -494,8 +494,6 @@ namespace TorlaBex
               objTime._JobAction.TypeSchedule = objJobFromDB.TypeSchedule;
             }
 
-            // anyItemChanged is never reset inside the loop, so after one job changes, every later
-            // matching job is also logged as updated and recalculated.
             if (anyItemChanged)
             {
               strMessage = string.Format("Job {0}  [{1}] was updated.", objJobFromDB.Id, objJobFromDB.name);
@@ -642,7 +640,7 @@ namespace TorlaBex
         case "SCH_MONTHLYONDATE":
           if ((isToday(objitem)) || itsPrettyClose(objitem))
           {
-            objTime = new ScheduledTime("Monthly", objitem.DayOfWeek + "," + objitem.ScheduleHour.TimeOfDay.ToString(), objitem);
+            objTime = new ScheduledTime("Monthly", objitem.DateOfMonth + "," + objitem.ScheduleHour.TimeOfDay.ToString(), objitem);
             _Jobs.Add(objTime);
             _AnyJobsAdded = true;
           }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 using TorlaBex.Library.Interfaces;
 
 namespace TorlaBex.Library.ModelsDB
@@ -11,7 +12,7 @@ namespace TorlaBex.Library.ModelsDB
     public class pcAuditLog : IpcIdentity
     {
         [Key]
-        [DatabaseGenerated(System.ComponentModel.DataAnnotations.DatabaseGeneratedOption.Identity)]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public Int64 Id { get; set; }
         [MaxLength(75)]
         public string name { get; set; }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 using TorlaBex.Library.Interfaces;
 
 namespace TorlaBex.Library.ModelsDB
@@ -7,7 +8,7 @@ namespace TorlaBex.Library.ModelsDB
     public class pcPlugInValue : IVersionTracking, IpcIdentity
     {
         [Key]
-        [DatabaseGenerated(System.ComponentModel.DataAnnotations.DatabaseGeneratedOption.Identity)]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
         public Int64 Id { get; set; }
         [Required]
         [MaxLength(75)]

@@ -5,7 +5,6 @@ using TorlaBex.Library.MEF;
 using System.ComponentModel.Composition;
 using TorlaBex.Library.Interfaces;
 using TorlaBex.Library.ModelsDB;
-using TorlaBex.Library.FileSystem;
 using System.IO;
 using System.Diagnostics;
 using System.Threading;
@@ -146,6 +145,7 @@ namespace TorlaBex.impMountDrive
                     outData = processOutput.ReadToEnd();
                     errThread.Join();
                     errData = errBuffer;
+                    _output = outData + errData;
                 }
 
                 // Waits with no timeout, so a child that never exits holds this job step
@@ -154,7 +154,7 @@ namespace TorlaBex.impMountDrive
 
                 objLog.WriteLine("End Program Execution --< ");
 
-                _strResult = Environment.NewLine + @"Program [" + filePath + "] executed successfully at " + DateTime.Now.ToString() + @" " + Environment.NewLine + _name;
+                _strResult = Environment.NewLine + @"Program [" + filePath + "] executed successfully at " + DateTime.Now.ToString() + @" " + Environment.NewLine + _output + Environment.NewLine + _name;
 
 
             }

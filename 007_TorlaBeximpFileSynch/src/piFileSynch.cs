@@ -96,7 +96,7 @@ namespace TorlaBex.impFileSynch
                 _objLog.WriteLine("Start: " + _name);
 
                 Dictionary<string, string> plugin = TorlaBex.Library.XML.fXMLParser.ConvertXMLtoDictionary(plugininfo.PlugInText);
-                iresults = plugininfo.DemoMode;
+                _DemoMode = plugininfo.DemoMode;
                 // Every key is required. A missing key throws KeyNotFoundException, and bool.Parse
                 // and int.Parse throw on bad text. The outer catch logs the error and rethrows it
                 // with the job header.

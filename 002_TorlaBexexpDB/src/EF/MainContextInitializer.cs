@@ -1,6 +1,5 @@
 using System;
 using System.Data.Entity;
-using TorlaBex.Library;
 using TorlaBex.Library.ModelsDB;
 
 namespace TorlaBex.expDB.EF
