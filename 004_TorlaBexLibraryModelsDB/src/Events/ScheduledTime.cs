@@ -17,8 +17,8 @@ namespace TorlaBex.Library.Events
         public DateTime _LastRunTime;
         public EventTimeBase _Base;
 
-        private TimeSpan _Offset;       // the interval, or the time of day
-        private int _Day;               // the day of the week, or the date of the month
+        private int _Number;        // N of the interval, the day of the week, or the date of the month
+        private TimeSpan _Time;     // the time of day
 
         public ScheduledTime(string strBase, string strOffset, pcJobAction objJobAction)
         {
@@ -26,26 +26,9 @@ namespace TorlaBex.Library.Events
             _Base = (strBase == "Off") ? EventTimeBase.Default : (EventTimeBase)Enum.Parse(typeof(EventTimeBase), strBase);
 
             string[] aOffset = strOffset.Split(',');
-            switch (_Base)
-            {
-                case EventTimeBase.BySecond:
-                    _Offset = TimeSpan.FromSeconds(int.Parse(aOffset[0]));
-                    break;
-                case EventTimeBase.ByMinute:
-                    _Offset = TimeSpan.FromMinutes(int.Parse(aOffset[0]));
-                    break;
-                case EventTimeBase.Hourly:
-                    _Offset = TimeSpan.FromHours(int.Parse(aOffset[0]));
-                    break;
-                case EventTimeBase.Daily:
-                    _Offset = TimeSpan.Parse(aOffset[0]);
-                    break;
-                case EventTimeBase.Weekly:
-                case EventTimeBase.Monthly:
-                    _Day = int.Parse(aOffset[0]);
-                    _Offset = TimeSpan.Parse(aOffset[1]);
-                    break;
-            }
+            if (aOffset.Length > 1)
+                _Number = int.Parse(aOffset[0]);
+            _Time = TimeSpan.Parse(aOffset[aOffset.Length - 1]);
         }
 
         /// <summary>
@@ -54,26 +37,35 @@ namespace TorlaBex.Library.Events
         /// </summary>
         public DateTime STNextRunTime(DateTime dtFrom, int iFirstTime)
         {
+            if (_JobAction != null)
+            {
+                // A refresh (compareDBjobToTimerjob) may have changed the job's schedule fields.
+                _Number = (_Base == EventTimeBase.Weekly) ? _JobAction.DayOfWeek : (_Base == EventTimeBase.Monthly) ? _JobAction.DateOfMonth : _JobAction.EveryHowMany;
+                _Time = _JobAction.ScheduleHour.TimeOfDay;
+            }
+
             DateTime dtNext;
+            TimeSpan tsEvery = (_Base == EventTimeBase.BySecond) ? TimeSpan.FromSeconds(_Number)
+                : (_Base == EventTimeBase.ByMinute) ? TimeSpan.FromMinutes(_Number) : TimeSpan.FromHours(_Number);
             switch (_Base)
             {
                 case EventTimeBase.BySecond:
                 case EventTimeBase.ByMinute:
                 case EventTimeBase.Hourly:
                     // Whole intervals since midnight; each day starts again at midnight.
-                    dtNext = dtFrom.Date.AddTicks((dtFrom - dtFrom.Date).Ticks / _Offset.Ticks * _Offset.Ticks);
+                    dtNext = dtFrom.Date.AddTicks((dtFrom - dtFrom.Date).Ticks / tsEvery.Ticks * tsEvery.Ticks);
                     if (!IsDue(dtNext, dtFrom, iFirstTime))
-                        dtNext = dtNext + _Offset;
+                        dtNext = dtNext + tsEvery;
                     if (dtNext > dtFrom.Date.AddDays(1))
                         dtNext = dtFrom.Date.AddDays(1);
                     break;
                 case EventTimeBase.Daily:
-                    dtNext = dtFrom.Date + _Offset;
+                    dtNext = dtFrom.Date + _Time;
                     if (!IsDue(dtNext, dtFrom, iFirstTime))
                         dtNext = dtNext.AddDays(1);
                     break;
                 case EventTimeBase.Weekly:
-                    dtNext = dtFrom.Date.AddDays((_Day - (int)dtFrom.DayOfWeek + 7) % 7) + _Offset;
+                    dtNext = dtFrom.Date.AddDays((_Number - (int)dtFrom.DayOfWeek + 7) % 7) + _Time;
                     if (!IsDue(dtNext, dtFrom, iFirstTime))
                         dtNext = dtNext.AddDays(7);
                     break;
@@ -100,7 +92,7 @@ namespace TorlaBex.Library.Events
 
         private DateTime DateInMonth(int iYear, int iMonth)
         {
-            return new DateTime(iYear, iMonth, Math.Min(_Day, DateTime.DaysInMonth(iYear, iMonth))) + _Offset;
+            return new DateTime(iYear, iMonth, Math.Min(_Number, DateTime.DaysInMonth(iYear, iMonth))) + _Time;
         }
     }
 }
