@@ -17,7 +17,7 @@ namespace TorlaBex.Tests
             return d.Values.ToArray();
         }
 
-        static string[] DeleteSettings(string strFolder, params string[] aOverrides)
+        internal static string[] DeleteSettings(string strFolder, params string[] aOverrides)
         {
             return Settings(new[] { "DeleteEmptyFolders=True", "ProcessFolder=" + strFolder, "NumDaysDeleteBack=5", "RecurseFolder=True",
                 "IncludeFilenames=", "IncludeFolders=", "IncludeExtensions=", "ExcludeFilenames=", "ExcludeFolders=", "ExcludeExtensions=" }, aOverrides);
