@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity.Core.Common.CommandTrees;
-using System.Data.Entity.Core.Common.CommandTrees.ExpressionBuilder;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Linq;
 using Npgsql;
@@ -21,17 +20,13 @@ namespace NpgsqlEF6Stub
             public string From;
             public string Columns;  // null: the columns of From
             public string Where;
-            public string GroupBy;
             public string OrderBy;
-            public string Limit;
 
             public override string ToString()
             {
                 return "SELECT " + (Columns ?? "*") + " FROM " + From
                     + (Where == null ? "" : " WHERE " + Where)
-                    + (GroupBy == null ? "" : " GROUP BY " + GroupBy)
-                    + (OrderBy == null ? "" : " ORDER BY " + OrderBy)
-                    + (Limit == null ? "" : " LIMIT " + Limit);
+                    + (OrderBy == null ? "" : " ORDER BY " + OrderBy);
             }
         }
 
@@ -78,8 +73,8 @@ namespace NpgsqlEF6Stub
                 DbInsertCommandTree insert = (DbInsertCommandTree)tree;
                 List<DbSetClause> set = insert.SetClauses.Cast<DbSetClause>().ToList();
                 return "INSERT INTO " + Target(insert.Target)
-                    + (set.Count == 0 ? " DEFAULT VALUES" : " (" + string.Join(", ", set.Select(s => Quote(((DbPropertyExpression)s.Property).Property.Name)))
-                        + ") VALUES (" + string.Join(", ", set.Select(s => Scalar(s.Value))) + ")")
+                    + " (" + string.Join(", ", set.Select(s => Quote(((DbPropertyExpression)s.Property).Property.Name)))
+                    + ") VALUES (" + string.Join(", ", set.Select(s => Scalar(s.Value))) + ")"
                     + Returning(insert.Returning);
             }
             if (tree is DbUpdateCommandTree)
@@ -108,11 +103,9 @@ namespace NpgsqlEF6Stub
             SqlSelect select;
             switch (e.ExpressionKind)
             {
-                case DbExpressionKind.Scan:
-                    return Bind(e.Bind(), s => true);
                 case DbExpressionKind.Filter:
                     DbFilterExpression filter = (DbFilterExpression)e;
-                    select = Bind(filter.Input, s => s.Columns == null && s.Limit == null);
+                    select = Bind(filter.Input, s => s.Columns == null);
                     string predicate = Scalar(filter.Predicate);
                     select.Where = select.Where == null ? predicate : "(" + select.Where + ") AND " + predicate;
                     return select;
@@ -123,25 +116,8 @@ namespace NpgsqlEF6Stub
                     return select;
                 case DbExpressionKind.Sort:
                     DbSortExpression sort = (DbSortExpression)e;
-                    select = Bind(sort.Input, s => s.Columns == null && s.Limit == null);
+                    select = Bind(sort.Input, s => s.Columns == null);
                     select.OrderBy = string.Join(", ", sort.SortOrder.Select(k => Scalar(k.Expression) + (k.Ascending ? " ASC" : " DESC")));
-                    return select;
-                case DbExpressionKind.Limit:
-                    DbLimitExpression limit = (DbLimitExpression)e;
-                    select = Relation(limit.Argument);
-                    if (select.Limit != null)
-                        select = Wrap(select, "Limit" + _values);
-                    select.Limit = Scalar(limit.Limit);
-                    return select;
-                case DbExpressionKind.GroupBy:
-                    DbGroupByExpression group = (DbGroupByExpression)e;
-                    select = Bind(group.Input.Expression.Bind(), s => s.Columns == null && s.Limit == null && s.OrderBy == null);
-                    _aliases[group.Input.VariableName] = select.Alias;
-                    _aliases[group.Input.GroupVariableName] = select.Alias;
-                    List<string> names = ((RowType)((CollectionType)group.ResultType.EdmType).TypeUsage.EdmType).Properties.Select(p => Quote(p.Name)).ToList();
-                    List<string> keys = group.Keys.Select(Scalar).ToList();
-                    select.Columns = string.Join(", ", keys.Concat(group.Aggregates.Select(Aggregate)).Select((c, i) => c + " AS " + names[i]));
-                    select.GroupBy = keys.Count == 0 ? null : string.Join(", ", keys);
                     return select;
                 default:
                     throw new NotSupportedException("Query expression " + e.ExpressionKind);
@@ -176,19 +152,6 @@ namespace NpgsqlEF6Stub
             return string.Join(", ", ((DbNewInstanceExpression)projection).Arguments.Select((a, i) => Scalar(a) + " AS " + Quote(row.Properties[i].Name)));
         }
 
-        private string Aggregate(DbAggregate aggregate)
-        {
-            DbFunctionAggregate function = (DbFunctionAggregate)aggregate;
-            switch (function.Function.Name)
-            {
-                case "Count":
-                case "BigCount":
-                    return "COUNT(*)";
-                default:
-                    throw new NotSupportedException("Aggregate " + function.Function.Name);
-            }
-        }
-
         private string Scalar(DbExpression e)
         {
             switch (e.ExpressionKind)
@@ -207,17 +170,9 @@ namespace NpgsqlEF6Stub
                 case DbExpressionKind.Null:
                     return "NULL";
                 case DbExpressionKind.Equals: return Binary(e, " = ");
-                case DbExpressionKind.NotEquals: return Binary(e, " <> ");
-                case DbExpressionKind.LessThan: return Binary(e, " < ");
                 case DbExpressionKind.LessThanOrEquals: return Binary(e, " <= ");
-                case DbExpressionKind.GreaterThan: return Binary(e, " > ");
                 case DbExpressionKind.GreaterThanOrEquals: return Binary(e, " >= ");
                 case DbExpressionKind.And: return Binary(e, " AND ");
-                case DbExpressionKind.Or: return Binary(e, " OR ");
-                case DbExpressionKind.Not:
-                    return "(NOT " + Scalar(((DbNotExpression)e).Argument) + ")";
-                case DbExpressionKind.IsNull:
-                    return "(" + Scalar(((DbIsNullExpression)e).Argument) + " IS NULL)";
                 case DbExpressionKind.Function:
                     DbFunctionExpression function = (DbFunctionExpression)e;
                     if (function.Function.NamespaceName == "Edm" && function.Function.Name == "CurrentDateTime")
