@@ -105,18 +105,18 @@ namespace NpgsqlEF6Stub
             {
                 case DbExpressionKind.Filter:
                     DbFilterExpression filter = (DbFilterExpression)e;
-                    select = Bind(filter.Input, s => s.Columns == null);
+                    select = Bind(filter.Input);
                     string predicate = Scalar(filter.Predicate);
                     select.Where = select.Where == null ? predicate : "(" + select.Where + ") AND " + predicate;
                     return select;
                 case DbExpressionKind.Project:
                     DbProjectExpression project = (DbProjectExpression)e;
-                    select = Bind(project.Input, s => s.Columns == null);
+                    select = Bind(project.Input);
                     select.Columns = Columns(project.Projection);
                     return select;
                 case DbExpressionKind.Sort:
                     DbSortExpression sort = (DbSortExpression)e;
-                    select = Bind(sort.Input, s => s.Columns == null);
+                    select = Bind(sort.Input);
                     select.OrderBy = string.Join(", ", sort.SortOrder.Select(k => Scalar(k.Expression) + (k.Ascending ? " ASC" : " DESC")));
                     return select;
                 default:
@@ -125,15 +125,15 @@ namespace NpgsqlEF6Stub
         }
 
         /// <summary>
-        /// The rows of a binding, merged into the query below it when canMerge allows, else that
-        /// query as a subquery under the binding's name.
+        /// The rows of a binding, merged into the query below it while that has no projection yet,
+        /// else that query as a subquery under the binding's name.
         /// </summary>
-        private SqlSelect Bind(DbExpressionBinding binding, Func<SqlSelect, bool> canMerge)
+        private SqlSelect Bind(DbExpressionBinding binding)
         {
             if (binding.Expression.ExpressionKind == DbExpressionKind.Scan)
                 return new SqlSelect { Alias = binding.VariableName, From = Table(((DbScanExpression)binding.Expression).Target) + " AS " + Quote(binding.VariableName) };
             SqlSelect select = Relation(binding.Expression);
-            if (!canMerge(select))
+            if (select.Columns != null)
                 return Wrap(select, binding.VariableName);
             _aliases[binding.VariableName] = select.Alias;
             return select;
