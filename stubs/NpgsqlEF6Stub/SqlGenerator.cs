@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity.Core.Common.CommandTrees;
+using System.Data.Entity.Core.Common.CommandTrees.ExpressionBuilder;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Linq;
 using Npgsql;
@@ -21,12 +22,14 @@ namespace NpgsqlEF6Stub
             public string Columns;  // null: the columns of From
             public string Where;
             public string OrderBy;
+            public string Limit;
 
             public override string ToString()
             {
                 return "SELECT " + (Columns ?? "*") + " FROM " + From
                     + (Where == null ? "" : " WHERE " + Where)
-                    + (OrderBy == null ? "" : " ORDER BY " + OrderBy);
+                    + (OrderBy == null ? "" : " ORDER BY " + OrderBy)
+                    + (Limit == null ? "" : " LIMIT " + Limit);
             }
         }
 
@@ -111,7 +114,7 @@ namespace NpgsqlEF6Stub
                     return select;
                 case DbExpressionKind.Project:
                     DbProjectExpression project = (DbProjectExpression)e;
-                    select = Bind(project.Input);
+                    select = Bind(project.Input, true);
                     select.Columns = Columns(project.Projection);
                     return select;
                 case DbExpressionKind.Sort:
@@ -119,21 +122,39 @@ namespace NpgsqlEF6Stub
                     select = Bind(sort.Input);
                     select.OrderBy = string.Join(", ", sort.SortOrder.Select(k => Scalar(k.Expression) + (k.Ascending ? " ASC" : " DESC")));
                     return select;
+                case DbExpressionKind.Limit:
+                    DbLimitExpression limit = (DbLimitExpression)e;
+                    select = Relation(limit.Argument);
+                    if (select.Limit != null)
+                        throw new NotSupportedException("Nested limits");
+                    select.Limit = Scalar(limit.Limit);
+                    return select;
+                case DbExpressionKind.GroupBy:
+                    // Only whole-table aggregates, such as EF's count of __MigrationHistory rows.
+                    DbGroupByExpression group = (DbGroupByExpression)e;
+                    if (group.Keys.Count > 0)
+                        throw new NotSupportedException("GROUP BY keys");
+                    select = Bind(group.Input.Expression.Bind());
+                    _aliases[group.Input.VariableName] = select.Alias;
+                    RowType groupRow = (RowType)((CollectionType)group.ResultType.EdmType).TypeUsage.EdmType;
+                    select.Columns = string.Join(", ", group.Aggregates.Select((a, i) => Aggregate(a) + " AS " + Quote(groupRow.Properties[i].Name)));
+                    return select;
                 default:
                     throw new NotSupportedException("Query expression " + e.ExpressionKind);
             }
         }
 
         /// <summary>
-        /// The rows of a binding, merged into the query below it while that has no projection yet,
-        /// else that query as a subquery under the binding's name.
+        /// The rows of a binding, merged into the query below it while that has no projection yet
+        /// and, unless the binding is a projection's, no limit; else that query as a subquery under
+        /// the binding's name.
         /// </summary>
-        private SqlSelect Bind(DbExpressionBinding binding)
+        private SqlSelect Bind(DbExpressionBinding binding, bool projection = false)
         {
             if (binding.Expression.ExpressionKind == DbExpressionKind.Scan)
                 return new SqlSelect { Alias = binding.VariableName, From = Table(((DbScanExpression)binding.Expression).Target) + " AS " + Quote(binding.VariableName) };
             SqlSelect select = Relation(binding.Expression);
-            if (select.Columns != null)
+            if (select.Columns != null || (select.Limit != null && !projection))
                 return Wrap(select, binding.VariableName);
             _aliases[binding.VariableName] = select.Alias;
             return select;
@@ -150,6 +171,14 @@ namespace NpgsqlEF6Stub
                 return Scalar(projection) + " AS \"C1\"";
             RowType row = (RowType)projection.ResultType.EdmType;
             return string.Join(", ", ((DbNewInstanceExpression)projection).Arguments.Select((a, i) => Scalar(a) + " AS " + Quote(row.Properties[i].Name)));
+        }
+
+        private string Aggregate(DbAggregate aggregate)
+        {
+            DbFunctionAggregate function = (DbFunctionAggregate)aggregate;
+            if (function.Function.Name == "Count")
+                return "COUNT(*)";
+            throw new NotSupportedException("Aggregate " + function.Function.Name);
         }
 
         private string Scalar(DbExpression e)

@@ -61,6 +61,21 @@ namespace TorlaBex.Tests
 
             _run.OnStop();
             Assert.Equal(1, Since("Stopped Successfully"));
+
+            // Every later start finds the tables made and seeded; EF checks them once per AppDomain.
+            AppDomain domain = AppDomain.CreateDomain("second start", null, AppDomain.CurrentDomain.SetupInformation);
+            try { domain.DoCallBack(StartAndStopAgain); }
+            finally { AppDomain.Unload(domain); }
+            Assert.Equal(2, Since("Started Successfully"));
+            Assert.Equal(2, Since("Stopped Successfully"));
+        }
+
+        static void StartAndStopAgain()
+        {
+            var run = new QuickRun();
+            run.OnStart();
+            run._objTimer.getScheduledJobs().Single(s => s._JobAction.name == "TorlaBex DB Refresh Job");
+            run.OnStop();
         }
 
         [Fact]
