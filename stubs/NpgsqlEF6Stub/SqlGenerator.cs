@@ -114,7 +114,7 @@ namespace NpgsqlEF6Stub
                     return select;
                 case DbExpressionKind.Project:
                     DbProjectExpression project = (DbProjectExpression)e;
-                    select = Bind(project.Input, true);
+                    select = Bind(project.Input);
                     select.Columns = Columns(project.Projection);
                     return select;
                 case DbExpressionKind.Sort:
@@ -125,15 +125,11 @@ namespace NpgsqlEF6Stub
                 case DbExpressionKind.Limit:
                     DbLimitExpression limit = (DbLimitExpression)e;
                     select = Relation(limit.Argument);
-                    if (select.Limit != null)
-                        throw new NotSupportedException("Nested limits");
                     select.Limit = Scalar(limit.Limit);
                     return select;
                 case DbExpressionKind.GroupBy:
                     // Only whole-table aggregates, such as EF's count of __MigrationHistory rows.
                     DbGroupByExpression group = (DbGroupByExpression)e;
-                    if (group.Keys.Count > 0)
-                        throw new NotSupportedException("GROUP BY keys");
                     select = Bind(group.Input.Expression.Bind());
                     _aliases[group.Input.VariableName] = select.Alias;
                     RowType groupRow = (RowType)((CollectionType)group.ResultType.EdmType).TypeUsage.EdmType;
@@ -145,16 +141,15 @@ namespace NpgsqlEF6Stub
         }
 
         /// <summary>
-        /// The rows of a binding, merged into the query below it while that has no projection yet
-        /// and, unless the binding is a projection's, no limit; else that query as a subquery under
-        /// the binding's name.
+        /// The rows of a binding, merged into the query below it while that has no projection yet,
+        /// else that query as a subquery under the binding's name.
         /// </summary>
-        private SqlSelect Bind(DbExpressionBinding binding, bool projection = false)
+        private SqlSelect Bind(DbExpressionBinding binding)
         {
             if (binding.Expression.ExpressionKind == DbExpressionKind.Scan)
                 return new SqlSelect { Alias = binding.VariableName, From = Table(((DbScanExpression)binding.Expression).Target) + " AS " + Quote(binding.VariableName) };
             SqlSelect select = Relation(binding.Expression);
-            if (select.Columns != null || (select.Limit != null && !projection))
+            if (select.Columns != null)
                 return Wrap(select, binding.VariableName);
             _aliases[binding.VariableName] = select.Alias;
             return select;

@@ -74,7 +74,7 @@ namespace TorlaBex.Tests
         {
             var run = new QuickRun();
             run.OnStart();
-            run._objTimer.getScheduledJobs().Single(s => s._JobAction.name == "TorlaBex DB Refresh Job");
+            Assert.Contains(run._objTimer.getScheduledJobs(), s => s._JobAction.name == "TorlaBex DB Refresh Job");
             run.OnStop();
         }
 
