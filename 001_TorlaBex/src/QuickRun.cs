@@ -161,7 +161,9 @@ namespace TorlaBex
                 SmtpServer.Credentials = new System.Net.NetworkCredential(_SmtpLogin, _SmtpPassword);
                 SmtpServer.EnableSsl = false;
 
-                SmtpServer.Send(mail);
+                using (mail)
+                using (SmtpServer)
+                    SmtpServer.Send(mail);
 
 
                 _objLog.WriteLine("email Sent Mail_To:" + _SmtpTo + " Date:" + DateTime.Now);
@@ -199,9 +201,8 @@ namespace TorlaBex
             {
                 foreach (ConnectionStringSettings connection in connections)
                 {
-                    // This writes each connection string, with any credentials in it, to the log
-                    // in full.
-                    strText = string.Format("Connection: {0}, {1}, {2}", connection.Name, connection.ProviderName, connection.ConnectionString);
+                    // Only the name and provider: the connection string may carry credentials.
+                    strText = string.Format("Connection: {0}, {1}", connection.Name, connection.ProviderName);
                     _objLog.WriteLine(strText);
                 }
             }
@@ -406,7 +407,7 @@ namespace TorlaBex
                                     {
                                         // The failure email is sent only for this failure type;
                                         // the return skips the remaining rows of the job.
-                                        sendemail("Job Failed to Run.  Job Name: " + Args.EventTime._JobAction.name + " Job ID: " + Args.EventTime._JobAction.Id.ToString() + " PlugIn Name:" + jobrequested.name + " PlugIn ID: " + jobrequested.Id.ToString(), jobrequested.name + System.Environment.NewLine + strexception);
+                                        sendemail("Job Failed to Run.  Job Name: " + Args.EventTime._JobAction.name + " Job ID: " + Args.EventTime._JobAction.Id.ToString() + " PlugIn Name:" + jobrequested.name + " PlugIn ID: " + jobrequested.Id.ToString() + System.Environment.NewLine + strexception, jobrequested.name);
                                         return;
                                     }
                                 case "JOBFAILRETRY":

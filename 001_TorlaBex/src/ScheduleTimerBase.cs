@@ -224,6 +224,12 @@ namespace TorlaBex
       {
         timeToEvent = MAX_INTERVAL;
       }
+      // The timer takes at most Int32.MaxValue ms (about 24.8 days), as a monthly job may need
+      // more; it then fires early, runs nothing and is queued again.
+      if (timeToEvent.TotalMilliseconds > int.MaxValue)
+      {
+        timeToEvent = TimeSpan.FromMilliseconds(int.MaxValue);
+      }
 
       _Timer.Interval = timeToEvent.TotalMilliseconds;
       _Timer.Start();
@@ -292,8 +298,8 @@ namespace TorlaBex
     /// <param name="e"></param>
     private void Timer_Elapsed(object sender, ElapsedEventArgs e)
     {
-      // The do-while runs the foreach again only if every job in it threw, or if the list was
-      // empty.
+      // Every job in the foreach clears retry, one that throws too, so the do-while ends after one
+      // pass: a job that throws is not run again at once but queued again below.
       bool retry = true;
       try
       {
@@ -302,8 +308,8 @@ namespace TorlaBex
 
         // Get the current time
         DateTime LastTime = DateTime.Now;
-        // A null list skips the rescheduling step, so the timer stays stopped.
-        if (_Jobs == null)
+        // A null or empty list skips the rescheduling step, so the timer stays stopped.
+        if (_Jobs == null || _Jobs.Count == 0)
           return;
 
         // Find the next job(s) to run
@@ -313,8 +319,8 @@ namespace TorlaBex
           {
             try
             {
-              // Loop through the jobs, running the first one due at the chosen time
-              if ((objTime._NextRunDateTime == _chosen._NextRunDateTime))
+              // Loop through the jobs, running the first one due at the chosen time once it has come
+              if ((objTime._NextRunDateTime == _chosen._NextRunDateTime) && objTime._NextRunDateTime <= DateTime.Now)
               {
                 // Should run
                 string strMessage = string.Format("Running Job ID:{0} [{1}]", objTime._JobAction.Id, objTime._JobAction.name);
@@ -340,6 +346,7 @@ namespace TorlaBex
               // Log the error.
               objLog.WriteError(0, "Timer_Elapsed ID:" + objTime._JobAction.Id + " Error:" + err.Message + System.Environment.NewLine + err.StackTrace);
               OnError(DateTime.Now, objTime, err);
+              retry = false;
             }
           } // end foreach
         } while (retry);
@@ -638,7 +645,8 @@ namespace TorlaBex
           break;
 
         case "SCH_MONTHLYONDATE":
-          if ((isToday(objitem)) || itsPrettyClose(objitem))
+          // Monthly jobs are checked by date: on their date, or on the day before after 21:59.
+          if ((DateTime.Now.Day == objitem.DateOfMonth) || (DateTime.Now.AddDays(1).Day == objitem.DateOfMonth && DateTime.Now.Hour > 21))
           {
             objTime = new ScheduledTime("Monthly", objitem.DateOfMonth + "," + objitem.ScheduleHour.TimeOfDay.ToString(), objitem);
             _Jobs.Add(objTime);
@@ -687,7 +695,7 @@ namespace TorlaBex
       {
         return true;
       }
-      else if (System.DateTime.Now.DayOfWeek == System.DayOfWeek.Monday && (objitem.dayMonday || objitem.DayOfWeek == (int)0))
+      else if (System.DateTime.Now.DayOfWeek == System.DayOfWeek.Monday && (objitem.dayMonday || (objitem.DayOfWeek == (int)0 && objitem.TypeSchedule == "SCH_WEEKLY")))
       {
         return true;
       }
@@ -719,7 +727,7 @@ namespace TorlaBex
       //will return true if within 2hr of day (tomorrow)
       bool todayIs = false;
       //today part
-      if ((int)System.DateTime.Now.DayOfWeek == (int)0 && (objitem.dayMonday || objitem.DayOfWeek == (int)0))
+      if ((int)System.DateTime.Now.DayOfWeek == (int)0 && (objitem.dayMonday || (objitem.DayOfWeek == (int)0 && objitem.TypeSchedule == "SCH_WEEKLY")))
       {
         todayIs = true;
       }
@@ -774,32 +782,32 @@ namespace TorlaBex
 
     private void ParseDayOfWeekField(pcJobAction objitem)
     {
-      // A value of 0 is skipped by the guard, so Sunday, or Monday in the DayOfWeek counting,
-      // never sets a flag here, and case 0 is never reached.
+      // DayOfWeek counts from Monday = 0, as isToday reads it. A value of 0 is skipped by the
+      // guard, so Monday never sets a flag here, and case 0 is never reached.
       if (objitem.DayOfWeek > (int)0)
       {
         switch (objitem.DayOfWeek)
         {
           case 0:
-            objitem.daySunday = true;
-            break;
-          case 1:
             objitem.dayMonday = true;
             break;
-          case 2:
+          case 1:
             objitem.dayTuesday = true;
             break;
-          case 3:
+          case 2:
             objitem.dayWednesday = true;
             break;
-          case 4:
+          case 3:
             objitem.dayThursday = true;
             break;
-          case 5:
+          case 4:
             objitem.dayFriday = true;
             break;
-          case 6:
+          case 5:
             objitem.daySaturday = true;
+            break;
+          case 6:
+            objitem.daySunday = true;
             break;
         }
       }

@@ -95,12 +95,12 @@ namespace TorlaBex.expDB
             {
                 try
                 {
-                    // As above, only RunTimeLast and LastUpdated are written. Both get the current
-                    // time.
+                    // As above, only RunTimeLast and LastUpdated are written. RunTimeLast gets the
+                    // time passed in, LastUpdated the current time.
                     context.JobActions.Attach(objJobAction);
 
                     objJobAction.LastUpdated = DateTime.Now;
-                    objJobAction.RunTimeLast = DateTime.Now;
+                    objJobAction.RunTimeLast = runlasttime;
 
                     context.Entry(objJobAction).Property(u => u.RunTimeLast).IsModified = true;
                     context.Entry(objJobAction).Property(u => u.LastUpdated).IsModified = true;

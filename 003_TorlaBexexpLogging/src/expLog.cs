@@ -29,10 +29,7 @@ namespace TorlaBex.expLogging
 
         public void FlushInfo()
         {
-            // Close also releases the listeners; messages traced to this source after FlushInfo
-            // may not be written.
             objTraceInfo.Flush();
-            objTraceInfo.Close();
         }
 
 

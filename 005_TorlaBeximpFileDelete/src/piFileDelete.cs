@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.IO;
 using TorlaBex.Library.MEF;
 using TorlaBex.Library.Interfaces;
@@ -369,11 +370,11 @@ namespace TorlaBex.impFileDelete
                     // not. A value of 0 picks every matching file.
                     if (totaldays >= NumDaysDeleteBack)
                     {
-                        if (DeleteEmptyFolders == true)
+                        if (DeleteEmptyFolders == true && file.Directory.FullName.TrimEnd('\\', '/') != new DirectoryInfo(ProcessFolder).FullName.TrimEnd('\\', '/'))
                         {
                             // Only folders that held a file picked for deletion are ever checked
                             // for emptiness. A folder that was already empty before the run is
-                            // never queued.
+                            // never queued, nor is the process folder itself.
                             objFoldersToDelete.Add(file.DirectoryName);
                         }
 
@@ -637,7 +638,8 @@ namespace TorlaBex.impFileDelete
                 switch (thevalue)
                 {
                     case TypeFileMask.Exact:
-                        if (strInFileInfo == mystring)
+                        // A star in the middle, as in "A*B", stands for any text there.
+                        if (Regex.IsMatch(strInFileInfo, "^" + Regex.Escape(myrec).Replace(@"\*", ".*") + "$"))
                         {
                             return true;
                         }
@@ -687,8 +689,8 @@ namespace TorlaBex.impFileDelete
 
         /// <summary>
         /// A leading star selects a suffix match and a trailing star a prefix match. Stars on both
-        /// ends select a contains match, and no star requires an exact match. Stars in the middle
-        /// are removed before comparing, so "A*B" is compared exactly as "AB".
+        /// ends select a contains match, and no star at either end requires an exact match, where a
+        /// star in the middle matches any text, so "A*B" matches "AXB".
         /// </summary>
         private TypeFileMask determinemask(string strInput)
         {

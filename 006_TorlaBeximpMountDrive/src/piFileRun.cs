@@ -151,6 +151,7 @@ namespace TorlaBex.impMountDrive
                 // Waits with no timeout, so a child that never exits holds this job step
                 // indefinitely.
                 processTemp.WaitForExit();
+                processTemp.Dispose();
 
                 objLog.WriteLine("End Program Execution --< ");
 

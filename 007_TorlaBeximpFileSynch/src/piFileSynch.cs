@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.IO;
 using System.ComponentModel.Composition;
 using TorlaBex.Library.ModelsDB;
@@ -355,6 +356,8 @@ namespace TorlaBex.impFileSynch
                     strResults = String.Format("Could not copy file [{0}] to [{1}].  {2}",
                                  sourcefile.FullName, newfilename, ex.Message);
                     this._objFilesRejected.AppendLine(strResults);
+                    // A file that was not copied is not moved: its source stays.
+                    return;
                 }
 
                 //move file
@@ -655,8 +658,8 @@ namespace TorlaBex.impFileSynch
                 }
 
                 fileMask = this.determinemask(strFilenameMask);
-                // Every '*' is removed, inner ones included, so "A*B" becomes an exact match on
-                // "AB" rather than a wildcard.
+                // Every '*' is removed for the begins, ends and contains matches; in an exact
+                // match a '*' in the middle, as in "A*B", stands for any text there.
                 strMask = strFilenameMask.Replace("*", "");
                 lenTarget = strMask.Length;
 
@@ -664,7 +667,7 @@ namespace TorlaBex.impFileSynch
                 switch (fileMask)
                 {
                     case TypeFileMask.none:
-                        if (strInFileInfo == strMask)
+                        if (Regex.IsMatch(strInFileInfo, "^" + Regex.Escape(strFilenameMask).Replace(@"\*", ".*") + "$"))
                         {
                             return true;
                         }

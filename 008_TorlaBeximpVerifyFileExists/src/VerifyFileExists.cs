@@ -8,6 +8,7 @@ using TorlaBex.Library.ModelsDB;
 using TorlaBex.Library.XML;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 
 
 namespace TorlaBex.impVerifyFileExists
@@ -480,7 +481,8 @@ namespace TorlaBex.impVerifyFileExists
 			switch (typeMask)
 			{
 				case Library.Enums.TypeFileMask.Exact:
-					if (strInFileInfo == temp)
+					// A "*" inside the mask, as in "DUDE*DUDE", stands for any text there.
+					if (Regex.IsMatch(strInFileInfo, "^" + Regex.Escape(filterfromxml).Replace(@"\*", ".*") + "$"))
 					{ return true; }
 					break;
 				case Library.Enums.TypeFileMask.SuffixWild:
@@ -537,7 +539,7 @@ namespace TorlaBex.impVerifyFileExists
 				blnAsterickEND = true;
 			}
 
-			//No asterick defaults to Exact
+			//No asterick at either end defaults to Exact, where one in the middle matches any text
 			if (!blnAsterickBEGINNING && !blnAsterickEND)
 			{
 				return Library.Enums.TypeFileMask.Exact;

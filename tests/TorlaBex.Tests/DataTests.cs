@@ -67,8 +67,9 @@ namespace TorlaBex.Tests
             long iId = NewJob().Id;
             var job = DataIO.getJobActions(Environment.MachineName).Single(j => j.Id == iId);
 
-            Assert.Equal("", DataIO.updateJobActionLastRun(job, DateTime.Now));
-            Assert.True((DateTime)Sql("SELECT \"RunTimeLast\" FROM dbo.\"pcJobActions\" WHERE \"Id\" = @p0", job.Id) > DateTime.Now.AddMinutes(-1));
+            DateTime dtLast = new DateTime(2026, 5, 6, 7, 8, 9);
+            Assert.Equal("", DataIO.updateJobActionLastRun(job, dtLast));
+            Assert.Equal(dtLast, (DateTime)Sql("SELECT \"RunTimeLast\" FROM dbo.\"pcJobActions\" WHERE \"Id\" = @p0", job.Id));
 
             // Someone else changes the row: the copy read before it may no longer be saved over it.
             Sql("UPDATE dbo.\"pcJobActions\" SET \"EveryHowMany\" = 5 WHERE \"Id\" = @p0", job.Id);

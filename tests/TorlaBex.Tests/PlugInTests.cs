@@ -51,6 +51,12 @@ namespace TorlaBex.Tests
             Assert.False(Directory.Exists(Path.Combine(strFolder, "sub")));
             Assert.Contains("Files Deleted:2", strResult);
             Assert.Contains("Folders Deleted:1", strResult);
+
+            // The process folder itself stays, though its last file goes.
+            string strOnlyOld = NewFolder();
+            MakeFile(strOnlyOld, "old.log", 24 * 10);
+            Run("DeleteOldFiles", 0, DeleteSettings(strOnlyOld));
+            Assert.True(Directory.Exists(strOnlyOld));
         }
 
         [Theory]
@@ -58,6 +64,7 @@ namespace TorlaBex.Tests
         [InlineData("LOG*", "logfile.txt")]
         [InlineData("*LOG*", "applog.txt;logfile.txt;oldlogs.txt")]
         [InlineData("APPLOG", "applog.txt")]
+        [InlineData("L*E", "logfile.txt")]
         [InlineData("*", "applog.txt;logfile.txt;oldlogs.txt;other.txt")]
         public void NameMasks_MatchTheSameInEachPlugIn(string strMask, string strMatched)
         {
@@ -134,6 +141,12 @@ namespace TorlaBex.Tests
             Assert.Equal(new[] { "a.txt" }, Names(strTo));
             Assert.Empty(Names(strFrom));
             Assert.Contains("Deleted source file", strResult);
+
+            // A file that could not be copied keeps its source.
+            MakeFile(strFrom, "b.txt", 1);
+            MakeFile(strTo, "b.txt", 1);
+            Run("FileCopyMove", 0, CopySettings(strFrom, strTo, "MoveFileFlag=True", "OverrideFile=False"));
+            Assert.Equal(new[] { "b.txt" }, Names(strFrom));
         }
 
         [Fact]

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using TorlaBex.Library.Enums;
 using TorlaBex.Library.Events;
 using TorlaBex.Library.ModelsDB;
@@ -76,23 +78,66 @@ namespace TorlaBex.Tests
             Assert.InRange(st._NextRunDateTime, dtNow, dtNow.AddDays(1));
         }
 
+        /// <summary>
+        /// DayOfWeek counts from Monday = 0.
+        /// </summary>
+        static int DayFromMonday(DateTime dt)
+        {
+            return ((int)dt.DayOfWeek + 6) % 7;
+        }
+
         [Fact]
         public void WeeklySchedule_RunsOnItsDay()
         {
             DateTime dtNow = DateTime.Now;
-            var st = Load(Job("SCH_WEEKLY", j => { j.DayOfWeek = (int)dtNow.DayOfWeek; SetDay(j, dtNow.DayOfWeek); }));
+            var st = Load(Job("SCH_WEEKLY", j => j.DayOfWeek = DayFromMonday(dtNow)));
             Assert.Equal(dtNow.DayOfWeek, st._NextRunDateTime.DayOfWeek);
             Assert.Equal(new TimeSpan(3, 0, 0), st._NextRunDateTime.TimeOfDay);
             Assert.InRange(st._NextRunDateTime, dtNow, dtNow.AddDays(7));
+
+            bool bLate = DateTime.Now.Hour > 21;
+            Assert.Equal(bLate, Load(Job("SCH_WEEKLY", j => j.DayOfWeek = DayFromMonday(dtNow.AddDays(1)))) != null);
         }
 
         [Fact]
-        public void MonthlySchedule_RunsOnItsDate()
+        public void MonthlySchedule_LoadsOnItsDateAndWaitsAMonthWithoutRunningEarly()
         {
             DateTime dtNow = DateTime.Now;
-            DateTime dtDate = DateTime.Today.AddDays(10);
-            var st = Load(Job("SCH_MONTHLYONDATE", j => { j.DateOfMonth = dtDate.Day; j.DayOfWeek = 3; SetDay(j, dtNow.DayOfWeek); }));
-            Assert.Equal(dtDate.AddHours(3), st._NextRunDateTime);
+            Assert.Null(Load(Job("SCH_MONTHLYONDATE", j => { j.DateOfMonth = dtNow.AddDays(10).Day; j.DayOfWeek = DayFromMonday(dtNow); SetDay(j, dtNow.DayOfWeek); })));
+
+            var st = Load(Job("SCH_MONTHLYONDATE", j => { j.DateOfMonth = dtNow.Day; j.ScheduleHour = new DateTime(2001, 1, 1); }));
+            Assert.Equal(DateTime.Today.AddMonths(1), st._NextRunDateTime);
+
+            // More than the timer can wait at once: it waits its longest and then runs nothing.
+            var timer = (System.Timers.Timer)typeof(ScheduleTimerBase).GetField("_Timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_timer);
+            Assert.True(timer.Enabled);
+            Assert.Equal(int.MaxValue, timer.Interval);
+            Elapse();
+            Assert.Empty(_elapsed);
+        }
+
+        /// <summary>
+        /// What the timer calls when it fires; false if it has not returned within two seconds.
+        /// </summary>
+        bool Elapse()
+        {
+            MethodInfo elapsed = typeof(ScheduleTimerBase).GetMethod("Timer_Elapsed", BindingFlags.NonPublic | BindingFlags.Instance);
+            return Task.Run(() => elapsed.Invoke(_timer, new object[] { null, null })).Wait(2000);
+        }
+
+        [Fact]
+        public void Timer_EndsAPassWhenTheDueJobThrowsOrThereIsNoJob()
+        {
+            _timer.ElapsedEvent += (s, a) => { throw new InvalidOperationException("the job failed"); };
+            var st = Load(Job("SCH_BYMINUTE", j => j.EveryHowMany = 60));
+            st._NextRunDateTime = DateTime.Now.AddSeconds(-1);
+
+            Assert.True(Elapse());
+            Assert.Same(st, _elapsed.Single());
+            Assert.True(st._NextRunDateTime > DateTime.Now);
+
+            _timer.ClearJobs();
+            Assert.True(Elapse());
         }
 
         [Fact]

@@ -58,6 +58,8 @@ namespace TorlaBex.Tests
             Assert.Equal(1, Since("Started Successfully"));
             var refresh = _run._objTimer.getScheduledJobs().Single(s => s._JobAction.name == "TorlaBex DB Refresh Job");
             Assert.True(refresh._NextRunDateTime > _dtStart);
+            string strLog = File.ReadAllText("TorlaBexInfo.log");
+            Assert.DoesNotContain("Password=", strLog.Substring(strLog.LastIndexOf("[TorlaBex] Service Starting up")));
 
             _run.OnStop();
             Assert.Equal(1, Since("Stopped Successfully"));
@@ -123,7 +125,13 @@ namespace TorlaBex.Tests
                 Elapse(stop);
                 Assert.Equal(1, Audits(stop.Id, "Job Error"));
                 Assert.Equal(0, Audits(stop.Id, "Job Complete"));
-                Assert.Contains("Job Failed to Run.  Job Name: " + stop.name, smtp.Messages.Single());
+                string strMail = smtp.Messages.Single();
+                Assert.Contains("Job Failed to Run.  Job Name: " + stop.name, strMail);
+                // The step's name is the subject; the error goes in the body.
+                string strHeaders = strMail.Substring(0, strMail.IndexOf(Environment.NewLine + Environment.NewLine));
+                Assert.Contains("Subject: TorlaBex DeleteOldFiles" + Environment.NewLine, strHeaders);
+                Assert.DoesNotContain("does not exist", strHeaders);
+                Assert.Contains("does not exist", strMail);
             }
 
             // The folder turns up while the step waits to be tried again; the steps after it are skipped.

@@ -7,7 +7,7 @@ namespace TorlaBex.Library.Events
     /// <summary>
     /// One job in the schedule timer and the rule that gives its run times. BySecond, ByMinute and
     /// Hourly run every N units counted from midnight (offset "N,0"); Daily runs at a time of day
-    /// ("hh:mm:ss"); Weekly on day d, 0 = Sunday, and Monthly on date d ("d,hh:mm:ss"), on the
+    /// ("hh:mm:ss"); Weekly on day d, 0 = Monday, and Monthly on date d ("d,hh:mm:ss"), on the
     /// month's last day when the month has no date d.
     /// </summary>
     public class ScheduledTime
@@ -65,7 +65,7 @@ namespace TorlaBex.Library.Events
                         dtNext = dtNext.AddDays(1);
                     break;
                 case EventTimeBase.Weekly:
-                    dtNext = dtFrom.Date.AddDays((_Number - (int)dtFrom.DayOfWeek + 7) % 7) + _Time;
+                    dtNext = dtFrom.Date.AddDays((_Number + 1 - (int)dtFrom.DayOfWeek + 7) % 7) + _Time;
                     if (!IsDue(dtNext, dtFrom, iFirstTime))
                         dtNext = dtNext.AddDays(7);
                     break;
